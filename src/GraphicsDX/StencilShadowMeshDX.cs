@@ -1,0 +1,186 @@
+using Microsoft.DirectX.Direct3D;
+using Microsoft.DirectX;
+
+namespace IxneBex.GraphicsDX
+{
+    public class StencilShadowMeshDX
+    {
+        private MeshDX<MaterialType.EmptyMaterial> myMesh;
+        /// <summary>
+        /// Fixed capacity of 32000 vertices, six per silhouette edge, so at most 5333 edges.
+        /// </summary>
+        private Vector3[] m_pVertices = new Vector3[32000];
+        private int numVertices = 0;
+        public void SetOriginalMesh<T>(MeshDX<T> m,DeviceDX dev) where T : MaterialType.MaterialContainer, new()
+        {
+            // The shadow mesh shares the source's Direct3D mesh instead of copying it; the source
+            // must use VertexS and 16-bit indices.
+            myMesh = new MeshDX<MaterialType.EmptyMaterial>(m.MyMesh);
+        }
+        public void UpdateMesh(Vector3 light)
+        {
+            // The volume is rebuilt from scratch for each light position.
+            numVertices = 0;
+
+            VertexS[] vertices = myMesh.LockVertexBuffer<VertexS>();
+            short[] adjacencies = myMesh.LockIndexBuffer<short>();
+            short[] edges;
+
+            int faceCount = myMesh.FaceCount;
+            int numEdges = 0;
+
+            // Two entries per edge and up to three edges per face.
+            edges = new short[faceCount * 6];
+            for (int i = 0; i < faceCount; i++)
+            {
+                short v0 = adjacencies[3 * i];
+                short v1 = adjacencies[3 * i + 1];
+                short v2 = adjacencies[3 * i + 2];
+                Vector3 vec0 = vertices[v0].position;
+                Vector3 vec1 = vertices[v1].position;
+                Vector3 vec2 = vertices[v2].position;
+                Vector3 vec01 = vec2 - vec1;
+                Vector3 vec20 = vec1 - vec0;
+                Vector3 norm = Vector3.Cross(vec01, vec20);
+                // Faces whose normal points along the light vector add edges. An edge shared by
+                // two such faces cancels out, so only silhouette edges remain.
+                if (Vector3.Dot(norm, light) >= 0.0f)
+                {
+                    AddEdge(ref edges, ref numEdges, v0, v1);
+                    AddEdge(ref edges, ref numEdges, v1, v2);
+                    AddEdge(ref edges, ref numEdges, v2, v0);
+                }
+            }
+            for (int i = 0; i < numEdges; i++)
+            {
+                Vector3 temp1, temp2;
+                temp1 = vertices[edges[2 * i]].position;
+                temp2 = vertices[edges[2 * i + 1]].position;
+                // The edge is pushed away from the light by ten light lengths; the volume reaches
+                // only as far as the length of light allows.
+                Vector3 temp3 = temp1 - Vector3.Multiply(light, 10);
+                Vector3 temp4 = temp2 - Vector3.Multiply(light, 10);
+                // Two triangles per edge form the side quad of the volume.
+                m_pVertices[numVertices] = temp1; numVertices++;
+                m_pVertices[numVertices] = temp2; numVertices++;
+                m_pVertices[numVertices] = temp3; numVertices++;
+                m_pVertices[numVertices] = temp2; numVertices++;
+                m_pVertices[numVertices] = temp4; numVertices++;
+                m_pVertices[numVertices] = temp3; numVertices++;
+            }
+            myMesh.UnlockVertexBuffer();
+            myMesh.UnlockIndexBuffer();
+        }
+        /// <summary>
+        /// Stores an edge, or removes it if it is already present in either direction, by moving
+        /// the last edge into its slot.
+        /// </summary>
+        private void AddEdge(ref short[] edges, ref int numEdges, short v0, short v1)
+        {
+            for (int i = 0; i < numEdges; i++)
+            {
+                if ((edges[2 * i] == v0 && edges[2 * i + 1] == v1)
+                    || (edges[2 * i] == v1 && edges[2 * i + 1] == v0))
+                {
+                    // When the match is the only edge, the count simply drops to zero.
+                    if (numEdges > 1)
+                    {
+                        edges[2 * i] = edges[2 * (numEdges - 1)];
+                        edges[2 * i + 1] = edges[2 * (numEdges - 1) + 1];
+                    }
+                    numEdges--;
+                    return;
+                }
+            }
+
+            edges[2 * numEdges] = v0;
+            edges[2 * numEdges + 1] = v1;
+            numEdges++;
+        }
+        /// <summary>
+        /// First pass: front faces increment the stencil, with colour writes off through the
+        /// Zero/One blend and depth writes disabled.
+        /// </summary>
+        public static void SetStencilFront(DeviceDX dev)
+        {
+            dev.device.RenderState.ZBufferWriteEnable = false;
+            dev.device.RenderState.StencilEnable = true;
+            dev.device.RenderState.StencilFunction = Compare.Always;
+            dev.device.RenderState.StencilZBufferFail = StencilOperation.Keep;
+            dev.device.RenderState.StencilFail = StencilOperation.Keep;
+            dev.device.RenderState.ReferenceStencil = 1;
+            dev.device.RenderState.StencilPass = StencilOperation.Increment;
+            dev.device.RenderState.AlphaBlendEnable = true;
+            dev.device.RenderState.SourceBlend = Blend.Zero;
+            dev.device.RenderState.DestinationBlend = Blend.One;
+        }
+        /// <summary>
+        /// Second pass: the cull is flipped and back faces decrement, so lit pixels end at zero.
+        /// </summary>
+        public static void SetStencilBack(DeviceDX dev)
+        {
+            dev.device.RenderState.CullMode = Cull.Clockwise;
+            dev.device.RenderState.StencilPass = StencilOperation.Decrement;
+        }
+        public static void SetStencilShadow(DeviceDX dev)
+        {
+            dev.device.RenderState.ShadeMode = ShadeMode.Flat;
+            dev.device.RenderState.CullMode = Cull.CounterClockwise;
+            dev.device.RenderState.ZBufferWriteEnable = true;
+            dev.device.RenderState.StencilEnable = false;
+            dev.device.RenderState.AlphaBlendEnable = false;
+            // Depth testing is off so the darkening pass covers every pixel whose stencil passes.
+            dev.device.RenderState.ZBufferEnable = false;
+            dev.device.RenderState.StencilEnable = true;
+            dev.device.RenderState.AlphaBlendEnable = true;
+            dev.device.RenderState.SourceBlend = Blend.DestinationColor;
+            dev.device.RenderState.DestinationBlend = Blend.Zero;
+            dev.device.TextureState[0].ColorArgument1 = TextureArgument.TextureColor;
+            dev.device.TextureState[0].ColorArgument2 = TextureArgument.Diffuse;
+            dev.device.TextureState[0].ColorOperation = TextureOperation.Modulate;
+            dev.device.TextureState[0].AlphaArgument1 = TextureArgument.TextureColor;
+            dev.device.TextureState[0].AlphaArgument2 = TextureArgument.Diffuse;
+            dev.device.TextureState[0].AlphaOperation= TextureOperation.Modulate;
+            dev.device.RenderState.ReferenceStencil = 1;
+            // Passes where 1 < stencil, that is, pixels inside the volume more than once.
+            dev.device.RenderState.StencilFunction = Compare.Less;
+            dev.device.RenderState.StencilPass = StencilOperation.Keep;
+        }
+        public static void RecoverSetting(DeviceDX dev)
+        {
+            dev.device.RenderState.ZBufferEnable = true;
+            dev.device.RenderState.StencilEnable = false;
+            dev.device.RenderState.AlphaBlendEnable = true;
+        }
+        /// <summary>
+        /// One pass with two-sided stencil in place of the front and back passes; it needs hardware
+        /// support for TwoSidedStencilMode.
+        /// </summary>
+        public static void SetTwoSideStencil(DeviceDX dev)
+        {
+            dev.device.RenderState.ZBufferWriteEnable = false;
+            dev.device.RenderState.StencilEnable = true;
+            dev.device.RenderState.StencilFunction = Compare.Always;
+            dev.device.RenderState.StencilZBufferFail = StencilOperation.Keep;
+            dev.device.RenderState.StencilFail = StencilOperation.Keep;
+            dev.device.RenderState.ReferenceStencil = 1;
+            dev.device.RenderState.StencilPass = StencilOperation.Increment;
+            dev.device.RenderState.TwoSidedStencilMode = true;
+            dev.device.RenderState.CounterClockwiseStencilPass = StencilOperation.Decrement;
+            dev.device.RenderState.AlphaBlendEnable = true;
+            dev.device.RenderState.SourceBlend = Blend.Zero;
+            dev.device.RenderState.DestinationBlend = Blend.One;
+            dev.device.RenderState.CullMode = Cull.None;
+        }
+        /// <summary>
+        /// Call this for last pass
+        /// </summary>
+        /// <param name="dev"></param>
+        public void Render(DeviceDX dev)
+        {
+            dev.device.VertexFormat = PositionVertex.Format;
+            // Draws the vertices built in the last UpdateMesh call, three per triangle.
+            dev.device.DrawUserPrimitives(PrimitiveType.TriangleList, numVertices / 3, m_pVertices);
+        }
+    }
+}
