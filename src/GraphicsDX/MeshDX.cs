@@ -601,10 +601,13 @@ namespace IxneBex.GraphicsDX
             materialList[0] = material;
         }
         /// <summary>
-        /// Runs on the finalizer thread; throws if the mesh or any material was never set.
+        /// Runs on the finalizer thread; a mesh that was never set (a constructor that threw, or
+        /// the empty one) has nothing to release.
         /// </summary>
         ~MeshDX()
         {
+            if (myMesh == null)
+                return;
             myMesh.Dispose();
             for (int i = 0; i < materialList.Length; i++)
             {
@@ -684,6 +687,8 @@ namespace IxneBex.GraphicsDX
         }
         ~ProgressiveDX()
         {
+            if (myMesh == null)
+                return;
             myMesh.Dispose();
             for (int i = 0; i < materialList.Length; i++)
             {
