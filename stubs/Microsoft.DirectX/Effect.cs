@@ -76,8 +76,8 @@ namespace Microsoft.DirectX.Direct3D
         }
 
         /// <summary>
-        /// Walks the top-level statements: a technique with its passes, a function (skipped), or
-        /// a parameter declaration. Returns the error text, or "".
+        /// Walks the top-level statements: a technique with its passes, a function or a struct
+        /// (skipped), or a parameter declaration. Returns the error text, or "".
         /// </summary>
         private string Parse(string text)
         {
@@ -107,7 +107,7 @@ namespace Microsoft.DirectX.Direct3D
                 }
                 i++;
                 head.RemoveAll(word => word == "uniform" || word == "static" || word == "shared" || word == "const" || word == "extern");
-                if (function || head.Count < 2)
+                if (function || head.Count < 2 || head[0] == "struct")
                     continue;
                 int colon = head.IndexOf(":");
                 if (technique)
