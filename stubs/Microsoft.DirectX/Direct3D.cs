@@ -82,7 +82,7 @@ namespace Microsoft.DirectX.Direct3D
         public Matrix World = Matrix.Identity, View = Matrix.Identity, Projection = Matrix.Identity;
     }
 
-    public class Device : IDisposable
+    public class Device
     {
         public readonly PresentParameters PresentationParameters;
         public readonly RenderStates RenderState = new RenderStates();
@@ -115,7 +115,6 @@ namespace Microsoft.DirectX.Direct3D
         public void EndScene() { }
         public void Present() { }
         public void DrawUserPrimitives(PrimitiveType primitiveType, int primitiveCount, object vertexStreamZeroData) { }
-        public void Dispose() { }
     }
 
     public struct Viewport

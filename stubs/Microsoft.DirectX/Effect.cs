@@ -38,7 +38,7 @@ namespace Microsoft.DirectX.Direct3D
         public string Name, Semantic;
     }
 
-    public class Effect : IDisposable
+    public class Effect
     {
         private readonly List<EffectHandle> parameters = new List<EffectHandle>();
         private readonly List<EffectHandle> techniques = new List<EffectHandle>();
@@ -192,7 +192,5 @@ namespace Microsoft.DirectX.Direct3D
             values.TryGetValue(parameter, out value);
             return value;
         }
-
-        public void Dispose() { }
     }
 }

@@ -150,7 +150,7 @@ namespace Microsoft.DirectX
             return new Matrix(a.ToNumerics() * b.ToNumerics());
         }
 
-        public static Matrix Invert(Matrix m)
+        internal static Matrix Invert(Matrix m)
         {
             Num.Matrix4x4 result;
             if (!Num.Matrix4x4.Invert(m.ToNumerics(), out result))
