@@ -257,7 +257,7 @@ namespace IxneBex.GraphicsDX
         public MeshDX(int materialCount)
             : base()
         {
-            // The slots stay null; the caller must fill them before Draw or the finalizer runs.
+            // The slots stay null; the caller must fill them before Draw.
             materialList = new MaterialT[materialCount];
         }
         /// <summary>
@@ -601,17 +601,18 @@ namespace IxneBex.GraphicsDX
             materialList[0] = material;
         }
         /// <summary>
-        /// Runs on the finalizer thread; a mesh that was never set (a constructor that threw, or
-        /// the empty one) has nothing to release.
+        /// Runs on the finalizer thread; a mesh, a material list or a material that was never set
+        /// (a load that threw, or the empty constructor) has nothing to release.
         /// </summary>
         ~MeshDX()
         {
             if (myMesh == null)
                 return;
             myMesh.Dispose();
-            for (int i = 0; i < materialList.Length; i++)
+            for (int i = 0; materialList != null && i < materialList.Length; i++)
             {
-                materialList[i].dispose();
+                if (materialList[i] != null)
+                    materialList[i].dispose();
             }
         }
     }
@@ -661,6 +662,7 @@ namespace IxneBex.GraphicsDX
             myMesh = new ProgressiveMesh(original, adia, 10, MeshFlags.SimplifyFace);
             // Starts at full detail.
             FaceCount = original.NumberFaces;
+            VertexCount = original.NumberVertices;
             materialList = new MaterialT[mate.Length];
             int i = 0;
             foreach (ExtendedMaterial aMate in mate)
@@ -684,15 +686,17 @@ namespace IxneBex.GraphicsDX
             // Uses the adjacency saved at load time, which still matches the original mesh.
             myMesh = new ProgressiveMesh(original, adia, 10, MeshFlags.SimplifyFace);
             FaceCount = original.NumberFaces;
+            VertexCount = original.NumberVertices;
         }
         ~ProgressiveDX()
         {
             if (myMesh == null)
                 return;
             myMesh.Dispose();
-            for (int i = 0; i < materialList.Length; i++)
+            for (int i = 0; materialList != null && i < materialList.Length; i++)
             {
-                materialList[i].dispose();
+                if (materialList[i] != null)
+                    materialList[i].dispose();
             }
         }
     }

@@ -13,9 +13,9 @@ namespace IxneBex.GraphicsDX
         private int numVertices = 0;
         public void SetOriginalMesh<T>(MeshDX<T> m,DeviceDX dev) where T : MaterialType.MaterialContainer, new()
         {
-            // The shadow mesh shares the source's Direct3D mesh instead of copying it; the source
-            // must use VertexS and 16-bit indices.
-            myMesh = new MeshDX<MaterialType.EmptyMaterial>(m.MyMesh);
+            // The shadow mesh is a VertexS copy of the source with 16-bit indices, as UpdateMesh
+            // reads them, so any vertex format works.
+            myMesh = new MeshDX<MaterialType.EmptyMaterial>(dev, m.MyMesh, new VertexDeclaration(dev.device, VertexS.GetVertexElements));
         }
         public void UpdateMesh(Vector3 light)
         {
@@ -142,15 +142,14 @@ namespace IxneBex.GraphicsDX
             dev.device.TextureState[0].AlphaArgument2 = TextureArgument.Diffuse;
             dev.device.TextureState[0].AlphaOperation= TextureOperation.Modulate;
             dev.device.RenderState.ReferenceStencil = 1;
-            // Passes where 1 < stencil, that is, pixels inside the volume more than once.
-            dev.device.RenderState.StencilFunction = Compare.Less;
+            dev.device.RenderState.StencilFunction = Compare.LessEqual;
             dev.device.RenderState.StencilPass = StencilOperation.Keep;
         }
         public static void RecoverSetting(DeviceDX dev)
         {
             dev.device.RenderState.ZBufferEnable = true;
             dev.device.RenderState.StencilEnable = false;
-            dev.device.RenderState.AlphaBlendEnable = true;
+            dev.device.RenderState.AlphaBlendEnable = false;
         }
         /// <summary>
         /// One pass with two-sided stencil in place of the front and back passes; it needs hardware

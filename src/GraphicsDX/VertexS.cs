@@ -30,9 +30,9 @@ namespace IxneBex.GraphicsDX
         { 
             get
             {
-                // Used for fixed-function drawing; the declaration below is the one describing all
+                // Used for fixed-function drawing; like the declaration below, it describes all
                 // three fields.
-                return (VertexFormats.Position | VertexFormats.Normal);
+                return (VertexFormats.Position | VertexFormats.Normal | VertexFormats.Texture1);
             }
         }
 

@@ -16,7 +16,7 @@ namespace Microsoft.DirectX.Direct3D
     [Flags]
     public enum ClearFlags { Target = 1, ZBuffer = 2, Stencil = 4 }
     public enum LightType { Directional }
-    public enum Compare { Less, Always }
+    public enum Compare { Less, LessEqual, Always }
     public enum StencilOperation { Keep, Increment, Decrement }
     public enum Blend { Zero, One, DestinationColor }
     public enum Cull { None, Clockwise, CounterClockwise }
@@ -24,7 +24,7 @@ namespace Microsoft.DirectX.Direct3D
     public enum TextureArgument { Diffuse, TextureColor }
     public enum TextureOperation { Modulate }
     [Flags]
-    public enum VertexFormats { Position = 1, Normal = 2 }
+    public enum VertexFormats { Position = 1, Normal = 2, Texture1 = 4 }
     public enum PrimitiveType { TriangleList }
     public enum Format { X8R8G8B8, A8R8G8B8, R5G6B5, A16B16G16R16F }
     public enum DepthFormat { D16, D24S8 }

@@ -81,7 +81,8 @@ namespace Microsoft.DirectX.Direct3D
         /// </summary>
         private string Parse(string text)
         {
-            text = Regex.Replace(text, @"//[^\n]*|/\*.*?\*/", " ", RegexOptions.Singleline);
+            // Comments and preprocessor lines are not declarations.
+            text = Regex.Replace(text, @"//[^\n]*|/\*.*?\*/|^[ \t]*#[^\n]*", " ", RegexOptions.Singleline | RegexOptions.Multiline);
             MatchCollection tokens = Regex.Matches(text, @"""[^""]*""|\w+|\S");
             int depth = 0;
             foreach (Match token in tokens)

@@ -185,15 +185,26 @@ namespace Microsoft.DirectX.Direct3D
         {
             int position = Find(DeclarationUsage.Position, 0);
             int[] same = new int[numberVertices];
+            // Earlier vertices by cell of side epsilon: one nearer than epsilon lies in the 27
+            // cells around a vertex, and the first of them is the one it merges with.
+            Dictionary<(long, long, long), List<int>> cells = new Dictionary<(long, long, long), List<int>>();
             for (int v = 0; v < numberVertices; v++)
             {
-                same[v] = v;
-                for (int u = 0; u < v; u++)
-                    if ((Read3(u, position) - Read3(v, position)).Length() < epsilon)
-                    {
-                        same[v] = same[u];
-                        break;
-                    }
+                Vector3 p = Read3(v, position);
+                long x = (long)Math.Floor(p.X / epsilon), y = (long)Math.Floor(p.Y / epsilon), z = (long)Math.Floor(p.Z / epsilon);
+                int first = v;
+                List<int> cell;
+                for (long i = x - 1; i <= x + 1; i++)
+                    for (long j = y - 1; j <= y + 1; j++)
+                        for (long k = z - 1; k <= z + 1; k++)
+                            if (cells.TryGetValue((i, j, k), out cell))
+                                foreach (int u in cell)
+                                    if (u < first && (Read3(u, position) - p).Length() < epsilon)
+                                        first = u;
+                same[v] = first == v ? v : same[first];
+                if (!cells.TryGetValue((x, y, z), out cell))
+                    cells[(x, y, z)] = cell = new List<int>();
+                cell.Add(v);
             }
             Dictionary<long, int> open = new Dictionary<long, int>();
             for (int i = 0; i < 3 * numberFaces; i++)

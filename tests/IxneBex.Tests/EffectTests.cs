@@ -10,6 +10,7 @@ namespace IxneBex.Tests
     public class EffectTests
     {
         private const string Source = @"// parameters with and without semantics, a struct, functions and two techniques
+#define LIGHTS 2
 float4x4 WorldViewProj : WorldViewProjection;
 float4 AmbientColor : Ambient = {0.1, 0.1, 0.1, 1};
 float4 DiffuseColor : DIFFUSE;
@@ -17,6 +18,7 @@ uniform float Shine : Power < string UIName = ""power""; > = 8;
 texture BaseTexture : BaseTex;
 texture NormalTexture : NormalTex;
 float Time;
+float4 Dirs[LIGHTS] : LIGHTDIRS;
 sampler BaseSampler = sampler_state { Texture = <BaseTexture>; };
 struct VSOut { float4 pos : POSITION; float2 uv : TEXCOORD0; };
 VSOut VS(float4 pos : POSITION, float2 uv : TEXCOORD0)
@@ -54,12 +56,13 @@ technique Flat { pass Only { PixelShader = compile ps_2_0 PS(); } }
             Assert.Equal("", error);
             Assert.Same(effect.GetTechnique(0), effect.Effect.Technique);
             EffectDescription description = effect.GetDescription();
-            Assert.Equal(8, description.Parameters);
+            Assert.Equal(9, description.Parameters);
             Assert.Equal(2, description.Techniques);
 
             Assert.Same(effect.GetHandle("WorldViewProj"), effect.GetHandle(0));
             Assert.Same(effect.GetHandle("DiffuseColor"), effect.GetHandleBySemantic("Diffuse"));
             Assert.Null(effect.GetHandleBySemantic("Specular"));
+            Assert.Same(effect.GetHandle("Dirs"), effect.GetHandleBySemantic("LightDirs"));
             ParameterDescription shine = effect.GetParameterDescription(effect.GetHandle(3));
             Assert.Equal("Shine", shine.Name);
             Assert.Equal("Power", shine.Semantic);

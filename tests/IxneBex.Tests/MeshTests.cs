@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using System.Reflection;
 using IxneBex.GraphicsDX;
@@ -146,6 +147,23 @@ namespace IxneBex.Tests
             shadow.SetOriginalMesh(square, dev);
             shadow.UpdateMesh(new Vector3(0, -1, 0));
             Assert.Equal(24, VolumeVertices(shadow));
+
+            // A box has position and normal only; the sides turned away from the light give
+            // their four edges each, the far ends pushed by -10 x light.
+            MeshDX<EmptyMaterial> box = new MeshDX<EmptyMaterial>();
+            box.ConvertToBox(dev, 2, 2, 2, new EmptyMaterial());
+            shadow.SetOriginalMesh(box, dev);
+            Vector3 light = new Vector3(0, 5, 0);
+            shadow.UpdateMesh(light);
+            Assert.Equal(120, VolumeVertices(shadow));
+            Vector3[] volume = (Vector3[])typeof(StencilShadowMeshDX).GetField("m_pVertices", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(shadow);
+            foreach (Vector3 v in volume.SubArray(0, 120))
+            {
+                Vector3 corner = v.Y < -1 ? v + Vector3.Multiply(light, 10) : v;
+                Assert.True(Math.Abs(corner.X) == 1 && Math.Abs(corner.Y) == 1 && Math.Abs(corner.Z) == 1);
+            }
+            shadow.UpdateMesh(new Vector3(2, 3, 1));
+            Assert.Equal(72, VolumeVertices(shadow));
         }
 
         [Fact]
@@ -166,12 +184,15 @@ namespace IxneBex.Tests
             Assert.Equal(Cull.CounterClockwise, rs.CullMode);
             Assert.False(rs.ZBufferEnable);
             Assert.True(rs.StencilEnable);
-            Assert.Equal(Compare.Less, rs.StencilFunction);
+            // A pixel inside one volume holds 1 after the front and back passes and is darkened.
+            Assert.Equal(1, rs.ReferenceStencil);
+            Assert.Equal(Compare.LessEqual, rs.StencilFunction);
             Assert.Equal(Blend.DestinationColor, rs.SourceBlend);
             Assert.Equal(TextureArgument.TextureColor, dev.device.TextureState[0].AlphaArgument1);
             StencilShadowMeshDX.RecoverSetting(dev);
             Assert.True(rs.ZBufferEnable);
             Assert.False(rs.StencilEnable);
+            Assert.False(rs.AlphaBlendEnable);
             StencilShadowMeshDX.SetTwoSideStencil(dev);
             Assert.True(rs.TwoSidedStencilMode);
             Assert.Equal(StencilOperation.Decrement, rs.CounterClockwiseStencilPass);

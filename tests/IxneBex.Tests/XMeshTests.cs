@@ -157,6 +157,7 @@ namespace IxneBex.Tests
             ProgressiveDX<UntexturedMaterial> mesh = new ProgressiveDX<UntexturedMaterial>(dev, WriteXFile(dir, 8), dir);
             Assert.Equal(16, mesh.FaceCount);
             Assert.Equal(16, mesh.MyMesh.NumberFaces);
+            Assert.Equal(18, mesh.VertexCount);
             Assert.Equal(2, mesh.numMaterial);
             mesh.FaceCount = 12;
             Assert.Equal(12, mesh.MyMesh.NumberFaces);
@@ -165,9 +166,11 @@ namespace IxneBex.Tests
             mesh.FaceCount = 40;
             Assert.Equal(16, mesh.MyMesh.NumberFaces);
             mesh.FaceCount = 11;
+            mesh.VertexCount = 12;
             mesh.Reset();
             mesh.Recover();
             Assert.Equal(16, mesh.MyMesh.NumberFaces);
+            Assert.Equal(18, mesh.VertexCount);
             mesh.ChangeVertexFormat(dev.device, BumpVertexS.GetVertexElements);
             Assert.Equal(new Vector3(8, 1, 0), mesh.GetVertexArray<BumpVertexS>()[17].position);
             Assert.Equal(16, mesh.MyMesh.NumberFaces);
