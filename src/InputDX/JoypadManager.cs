@@ -35,7 +35,7 @@ namespace IxneBex.InputDX
         }
         public JoypadManager(IntPtr handle, DeviceInstance istance,int maxRange,int minRange,int deathZone)
         {
-            CreateDevice(handle, istance, -5000, 5000, 500);
+            CreateDevice(handle, istance, minRange, maxRange, deathZone);
         }
         private void CreateDevice(IntPtr handle, DeviceInstance istance, int minimumAxis, int maximumAxis, int deathZone)
         {
@@ -48,8 +48,8 @@ namespace IxneBex.InputDX
             //assegnazioni degli assi
             joypad.Acquire();
              // The low two ObjectId bits are DirectInput's relative and absolute axis type flags,
-             // so only axes get a range. Every axis then reports values from -5000 to 5000, e.g.
-             // centre near 0.
+             // so only axes get a range. Every axis then reports values from minimumAxis to
+             // maximumAxis, e.g. centre near 0 for -5000 to 5000.
              foreach (DeviceObjectInstance d in joypad.Objects)
              {
                  //sto cercando un asse?
@@ -58,9 +58,10 @@ namespace IxneBex.InputDX
                      joypad.Properties.SetRange(
                        ParameterHow.ById,
                        d.ObjectId,
-                       new InputRange(-5000, 5000));
+                       new InputRange(minimumAxis, maximumAxis));
                  }
              }
+             joypad.Properties.DeadZone = deathZone;
         }
 
         /// <summary>
@@ -79,7 +80,7 @@ namespace IxneBex.InputDX
         /// <returns>The <see cref="Microsoft.DirectX.DirectInput.JoyStickState"/>.</returns>
         public JoystickState GetState()
         {
-            // Axis values here are in the -5000 to 5000 range set in CreateDevice.
+            // Axis values here are in the range set in CreateDevice.
             return joypad.CurrentJoystickState;
         }
 

@@ -38,6 +38,15 @@ namespace IxneBex.Tests
             state = mouse.GetState();
             Assert.Equal(0, state.X);
             Assert.Equal(0, state.GetMouseButtons()[1]);
+
+            // Mono names every button held in a press, and the released one beside those still
+            // held in a release.
+            form.Button(MouseButtons.Left, true);
+            form.Button(MouseButtons.Left | MouseButtons.Right, true);
+            Assert.Equal(new byte[] { 0x80, 0x80, 0 }, mouse.GetState().GetMouseButtons().SubArray(0, 3));
+            form.Button(MouseButtons.Left | MouseButtons.Right, false);
+            form.Button(MouseButtons.Right, false);
+            Assert.Equal(new byte[] { 0, 0, 0 }, mouse.GetState().GetMouseButtons().SubArray(0, 3));
         }
 
         [Fact]
@@ -61,6 +70,10 @@ namespace IxneBex.Tests
 
                 InputManager manager = new InputManager(form.Handle);
                 Assert.Equal(1, manager.JoypadCount);
+                Assert.Equal(500, manager.GetJoypadManager(0).Joypad.Properties.DeadZone);
+                Device ranged = new JoypadManager(form.Handle, joypad.Joypad.DeviceInformation, 100, -100, 250).Joypad;
+                Assert.Equal(new InputRange(-100, 100), ranged.Properties.GetRange(ParameterHow.ById, ranged.Objects[0].ObjectId));
+                Assert.Equal(250, ranged.Properties.DeadZone);
                 InputKeyContainer fire = new InputKeyContainer("fire");
                 fire.AddKey(new JoypadButtonKey(3, 0));
                 InputKeyContainer second = new InputKeyContainer("second pad");
