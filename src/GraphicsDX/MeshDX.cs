@@ -54,6 +54,18 @@ namespace IxneBex.GraphicsDX
         {
             materialList[index] = material;
         }
+        /// <summary>
+        /// Releases the materials for the finalizers; a list or a material that was never set (a
+        /// load that threw) is skipped.
+        /// </summary>
+        protected void DisposeMaterials()
+        {
+            for (int i = 0; materialList != null && i < materialList.Length; i++)
+            {
+                if (materialList[i] != null)
+                    materialList[i].dispose();
+            }
+        }
         #endregion
 
         #region Vertex and index Buffer
@@ -609,11 +621,7 @@ namespace IxneBex.GraphicsDX
             if (myMesh == null)
                 return;
             myMesh.Dispose();
-            for (int i = 0; materialList != null && i < materialList.Length; i++)
-            {
-                if (materialList[i] != null)
-                    materialList[i].dispose();
-            }
+            DisposeMaterials();
         }
     }
     /// <summary>
@@ -693,11 +701,7 @@ namespace IxneBex.GraphicsDX
             if (myMesh == null)
                 return;
             myMesh.Dispose();
-            for (int i = 0; materialList != null && i < materialList.Length; i++)
-            {
-                if (materialList[i] != null)
-                    materialList[i].dispose();
-            }
+            DisposeMaterials();
         }
     }
     /// <summary>
