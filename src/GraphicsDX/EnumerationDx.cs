@@ -61,8 +61,11 @@ namespace IxneBex.GraphicsDX
         public static bool CheckSurfaceSupport(Format formato, ResourceType type, DepthFormat depthFormat)
         {
             // Usage.None tests the format as an ordinary texture or surface resource, not as a
-            // render target.
-            return Manager.CheckDeviceFormat(0, DeviceType.Hardware, formato, Usage.None, type, depthFormat);
+            // render target; the depth format is tested as a depth stencil, both under the
+            // desktop's display format.
+            Format display = Manager.Adapters[0].CurrentDisplayMode.Format;
+            return Manager.CheckDeviceFormat(0, DeviceType.Hardware, display, Usage.None, type, formato)
+                && Manager.CheckDeviceFormat(0, DeviceType.Hardware, display, Usage.DepthStencil, ResourceType.Surface, depthFormat);
         }
 
         ///<summary>
@@ -72,7 +75,7 @@ namespace IxneBex.GraphicsDX
         public static bool CheckSurfaceSupport(Format formato, ResourceType type)
         {
             // With no depth format given, this overload passes D16.
-            return Manager.CheckDeviceFormat(0, DeviceType.Hardware, formato, Usage.None, type, DepthFormat.D16);
+            return CheckSurfaceSupport(formato, type, DepthFormat.D16);
         }
 
         ///<summary>
@@ -83,7 +86,9 @@ namespace IxneBex.GraphicsDX
         {
             // Usage.RenderTarget is what decides whether the texture can be drawn into, as
             // RenderToTexture does.
-            return Manager.CheckDeviceFormat(0, DeviceType.Hardware, formato, Usage.RenderTarget, type, depthFormat);
+            Format display = Manager.Adapters[0].CurrentDisplayMode.Format;
+            return Manager.CheckDeviceFormat(0, DeviceType.Hardware, display, Usage.RenderTarget, type, formato)
+                && Manager.CheckDeviceFormat(0, DeviceType.Hardware, display, Usage.DepthStencil, ResourceType.Surface, depthFormat);
         }
 
         ///<summary>
@@ -93,7 +98,7 @@ namespace IxneBex.GraphicsDX
         public static bool CheckRenderTargetSupport(Format formato, ResourceType type)
         {
             // With no depth format given, this overload passes D16.
-            return Manager.CheckDeviceFormat(0, DeviceType.Hardware, formato, Usage.RenderTarget, type, DepthFormat.D16);
+            return CheckRenderTargetSupport(formato, type, DepthFormat.D16);
         }
 
         ///<summary>

@@ -361,8 +361,10 @@ namespace IxneBex.GraphicsDX
         /// <param name="elements"></param>
         public void ChangeVertexFormat(DeviceDX dev, VertexElement[] elements)
         {
-            // The mesh is replaced by the clone; the old one is dropped without Dispose.
+            // The mesh is replaced by the clone, and the old one is released.
+            Mesh old = myMesh;
             myMesh = myMesh.Clone(MeshFlags.Managed, elements, dev.device);
+            old.Dispose();
         }
         /// <summary>
         /// Change the VertexDescription of the Mesh with a VertexDeclaration
@@ -371,7 +373,9 @@ namespace IxneBex.GraphicsDX
         /// <param name="decl"></param>
         public void ChangeVertexFormat(DeviceDX dev, VertexDeclaration decl)
         {
+            Mesh old = myMesh;
             myMesh = myMesh.Clone(MeshFlags.Managed, decl.GetDeclaration(), dev.device);
+            old.Dispose();
         }
         /// <summary>
         /// Convert The vertex format in the bump mapping format
@@ -682,7 +686,9 @@ namespace IxneBex.GraphicsDX
         }
         public void ChangeVertexFormat(Device dev, VertexElement[] elements)
         {
+            ProgressiveMesh old = myMesh;
             myMesh = myMesh.Clone(MeshFlags.Managed, elements, dev);
+            old.Dispose();
         }
         public void Reset()
         {
@@ -701,6 +707,8 @@ namespace IxneBex.GraphicsDX
             if (myMesh == null)
                 return;
             myMesh.Dispose();
+            if (original != null)
+                original.Dispose();
             DisposeMaterials();
         }
     }

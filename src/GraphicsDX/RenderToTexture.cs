@@ -89,6 +89,7 @@ namespace IxneBex.GraphicsDX
             // Releases the Default pool objects; call before the device is reset and follow with
             // Restore.
             renderToSurf.Dispose();
+            surface.Dispose();
             target.Dispose();
         }
 

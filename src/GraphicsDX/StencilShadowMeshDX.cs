@@ -7,14 +7,14 @@ namespace IxneBex.GraphicsDX
     {
         private MeshDX<MaterialType.EmptyMaterial> myMesh;
         /// <summary>
-        /// Fixed capacity of 32000 vertices, six per silhouette edge, so at most 5333 edges.
+        /// Six vertices per silhouette edge; UpdateMesh enlarges it when the edges need more.
         /// </summary>
         private Vector3[] m_pVertices = new Vector3[32000];
         private int numVertices = 0;
         public void SetOriginalMesh<T>(MeshDX<T> m,DeviceDX dev) where T : MaterialType.MaterialContainer, new()
         {
-            // The shadow mesh is a VertexS copy of the source with 16-bit indices, as UpdateMesh
-            // reads them, so any vertex format works.
+            // The shadow mesh is a VertexS copy of the source with 16-bit indices, which UpdateMesh
+            // reads unsigned, so any vertex format works.
             myMesh = new MeshDX<MaterialType.EmptyMaterial>(dev, m.MyMesh, new VertexDeclaration(dev.device, VertexS.GetVertexElements));
         }
         public void UpdateMesh(Vector3 light)
@@ -36,9 +36,9 @@ namespace IxneBex.GraphicsDX
                 short v0 = adjacencies[3 * i];
                 short v1 = adjacencies[3 * i + 1];
                 short v2 = adjacencies[3 * i + 2];
-                Vector3 vec0 = vertices[v0].position;
-                Vector3 vec1 = vertices[v1].position;
-                Vector3 vec2 = vertices[v2].position;
+                Vector3 vec0 = vertices[(ushort)v0].position;
+                Vector3 vec1 = vertices[(ushort)v1].position;
+                Vector3 vec2 = vertices[(ushort)v2].position;
                 Vector3 vec01 = vec2 - vec1;
                 Vector3 vec20 = vec1 - vec0;
                 Vector3 norm = Vector3.Cross(vec01, vec20);
@@ -51,11 +51,13 @@ namespace IxneBex.GraphicsDX
                     AddEdge(ref edges, ref numEdges, v2, v0);
                 }
             }
+            if (6 * numEdges > m_pVertices.Length)
+                m_pVertices = new Vector3[6 * numEdges];
             for (int i = 0; i < numEdges; i++)
             {
                 Vector3 temp1, temp2;
-                temp1 = vertices[edges[2 * i]].position;
-                temp2 = vertices[edges[2 * i + 1]].position;
+                temp1 = vertices[(ushort)edges[2 * i]].position;
+                temp2 = vertices[(ushort)edges[2 * i + 1]].position;
                 // The edge is pushed away from the light by ten light lengths; the volume reaches
                 // only as far as the length of light allows.
                 Vector3 temp3 = temp1 - Vector3.Multiply(light, 10);

@@ -30,7 +30,7 @@ namespace Microsoft.DirectX.Direct3D
     public enum DepthFormat { D16, D24S8 }
     public enum ResourceType { Surface, Textures }
     [Flags]
-    public enum Usage { None = 0, RenderTarget = 1 }
+    public enum Usage { None = 0, RenderTarget = 1, DepthStencil = 2 }
     public enum Pool { Default, Managed }
     public enum Filter { None }
     public enum MultiSampleType { None, TwoSamples }
@@ -199,8 +199,9 @@ namespace Microsoft.DirectX.Direct3D
         public Format Format;
     }
 
-    public class Surface
+    public class Surface : IDisposable
     {
+        public void Dispose() { }
     }
 
     public class Texture : BaseTexture
@@ -302,6 +303,7 @@ namespace Microsoft.DirectX.Direct3D
     public class AdapterInformation
     {
         public DisplayMode[] SupportedDisplayModes;
+        public DisplayMode CurrentDisplayMode;
     }
 
     public class RasterCaps
@@ -317,13 +319,15 @@ namespace Microsoft.DirectX.Direct3D
     }
 
     /// <summary>
-    /// One stand-in adapter: 640x480, 800x600 and 1024x768 in X8R8G8B8 and R5G6B5 at 60 Hz,
-    /// caps of shader model 2.0 with a maximum point size of 64, table and vertex fog, the common
-    /// 16 and 32 bit colour formats, and no multisampling.
+    /// One stand-in adapter: 640x480, 800x600 and 1024x768 in X8R8G8B8 and R5G6B5 at 60 Hz, the
+    /// desktop in 1024x768 X8R8G8B8, caps of shader model 2.0 with a maximum point size of 64,
+    /// table and vertex fog, the common 16 and 32 bit colour formats and both depth formats under
+    /// a display format of those modes, and no multisampling.
     /// </summary>
     public static class Manager
     {
-        public static readonly AdapterInformation[] Adapters = { new AdapterInformation { SupportedDisplayModes = ListModes() } };
+        private static readonly DisplayMode[] modes = ListModes();
+        public static readonly AdapterInformation[] Adapters = { new AdapterInformation { SupportedDisplayModes = modes, CurrentDisplayMode = modes[4] } };
 
         private static DisplayMode[] ListModes()
         {
@@ -346,9 +350,19 @@ namespace Microsoft.DirectX.Direct3D
             };
         }
 
+        public static bool CheckDeviceFormat(int adapter, DeviceType deviceType, Format adapterFormat, Usage usage, ResourceType resourceType, Format checkFormat)
+        {
+            return IsDisplayFormat(adapterFormat) && (checkFormat == Format.X8R8G8B8 || checkFormat == Format.A8R8G8B8 || checkFormat == Format.R5G6B5);
+        }
+
         public static bool CheckDeviceFormat(int adapter, DeviceType deviceType, Format adapterFormat, Usage usage, ResourceType resourceType, DepthFormat checkFormat)
         {
-            return adapterFormat == Format.X8R8G8B8 || adapterFormat == Format.A8R8G8B8 || adapterFormat == Format.R5G6B5;
+            return IsDisplayFormat(adapterFormat) && usage == Usage.DepthStencil;
+        }
+
+        private static bool IsDisplayFormat(Format format)
+        {
+            return format == Format.X8R8G8B8 || format == Format.R5G6B5;
         }
 
         public static bool CheckDeviceMultiSampleType(int adapter, DeviceType deviceType, Format surfaceFormat, bool windowed, MultiSampleType multiSampleType)

@@ -56,6 +56,11 @@ namespace IxneBex.Tests
             Assert.False(EnumerationDx.CheckSurfaceSupport(Format.A16B16G16R16F, ResourceType.Textures, DepthFormat.D24S8));
             Assert.True(EnumerationDx.CheckRenderTargetSupport(Format.X8R8G8B8, ResourceType.Textures));
             Assert.False(EnumerationDx.CheckRenderTargetSupport(Format.A16B16G16R16F, ResourceType.Surface, DepthFormat.D16));
+            // A8R8G8B8 is no display format: it is checked as the resource, under the desktop's.
+            Assert.True(EnumerationDx.CheckSurfaceSupport(Format.A8R8G8B8, ResourceType.Textures));
+            Assert.True(EnumerationDx.CheckSurfaceSupport(Format.A8R8G8B8, ResourceType.Surface, DepthFormat.D24S8));
+            Assert.True(EnumerationDx.CheckRenderTargetSupport(Format.A8R8G8B8, ResourceType.Textures));
+            Assert.True(EnumerationDx.CheckRenderTargetSupport(Format.A8R8G8B8, ResourceType.Textures, DepthFormat.D16));
             Assert.True(EnumerationDx.CheckMultiSample(MultiSampleType.None));
             Assert.False(EnumerationDx.CheckMultiSample(MultiSampleType.TwoSamples));
             Assert.True(EnumerationDx.CheckFogSupport(true));

@@ -164,6 +164,23 @@ namespace IxneBex.Tests
             }
             shadow.UpdateMesh(new Vector3(2, 3, 1));
             Assert.Equal(72, VolumeVertices(shadow));
+
+            // 1800 faces sharing no vertex keep all their 5400 edges: 32400 volume vertices.
+            MeshDX<EmptyMaterial> soup = new MeshDX<EmptyMaterial>(dev, 5400, 1800, VertexS.GetVertexElements);
+            short[] own = new short[5400];
+            for (short i = 0; i < own.Length; i++)
+                own[i] = i;
+            soup.SetIndexArray(own);
+            shadow.SetOriginalMesh(soup, dev);
+            shadow.UpdateMesh(new Vector3(0, 1, 0));
+            Assert.Equal(32400, VolumeVertices(shadow));
+
+            // 16-bit indices reach vertex 65535: a face past 32767 casts its shadow too.
+            MeshDX<EmptyMaterial> large = new MeshDX<EmptyMaterial>(dev, 40000, 1, VertexS.GetVertexElements);
+            large.SetIndexArray(new[] { unchecked((short)39997), unchecked((short)39998), unchecked((short)39999) });
+            shadow.SetOriginalMesh(large, dev);
+            shadow.UpdateMesh(new Vector3(0, 1, 0));
+            Assert.Equal(18, VolumeVertices(shadow));
         }
 
         [Fact]

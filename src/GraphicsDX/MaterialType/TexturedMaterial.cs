@@ -61,6 +61,7 @@ namespace IxneBex.GraphicsDX.MaterialType
         }
         public override void dispose()
         {
+            base.dispose();
             if (texNo2 != null)
                 texNo2.Dispose();
         }
