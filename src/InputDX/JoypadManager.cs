@@ -80,7 +80,9 @@ namespace IxneBex.InputDX
         /// <returns>The <see cref="Microsoft.DirectX.DirectInput.JoyStickState"/>.</returns>
         public JoystickState GetState()
         {
-            // Axis values here are in the range set in CreateDevice.
+            // Axis values here are in the range set in CreateDevice. A device that needs polling
+            // changes its state only when polled.
+            joypad.Poll();
             return joypad.CurrentJoystickState;
         }
 
