@@ -61,11 +61,8 @@ namespace IxneBex.GraphicsDX
         public static bool CheckSurfaceSupport(Format formato, ResourceType type, DepthFormat depthFormat)
         {
             // Usage.None tests the format as an ordinary texture or surface resource, not as a
-            // render target; the depth format is tested as a depth stencil, both under the
-            // desktop's display format.
-            Format display = Manager.Adapters[0].CurrentDisplayMode.Format;
-            return Manager.CheckDeviceFormat(0, DeviceType.Hardware, display, Usage.None, type, formato)
-                && Manager.CheckDeviceFormat(0, DeviceType.Hardware, display, Usage.DepthStencil, ResourceType.Surface, depthFormat);
+            // render target.
+            return CheckFormat(formato, Usage.None, type, depthFormat);
         }
 
         ///<summary>
@@ -86,8 +83,17 @@ namespace IxneBex.GraphicsDX
         {
             // Usage.RenderTarget is what decides whether the texture can be drawn into, as
             // RenderToTexture does.
+            return CheckFormat(formato, Usage.RenderTarget, type, depthFormat);
+        }
+
+        ///<summary>
+        ///check the format for the usage and the depth format as a depth stencil, both under the
+        ///desktop's display format
+        ///</summary>
+        private static bool CheckFormat(Format formato, Usage usage, ResourceType type, DepthFormat depthFormat)
+        {
             Format display = Manager.Adapters[0].CurrentDisplayMode.Format;
-            return Manager.CheckDeviceFormat(0, DeviceType.Hardware, display, Usage.RenderTarget, type, formato)
+            return Manager.CheckDeviceFormat(0, DeviceType.Hardware, display, usage, type, formato)
                 && Manager.CheckDeviceFormat(0, DeviceType.Hardware, display, Usage.DepthStencil, ResourceType.Surface, depthFormat);
         }
 

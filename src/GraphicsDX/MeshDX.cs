@@ -373,9 +373,7 @@ namespace IxneBex.GraphicsDX
         /// <param name="decl"></param>
         public void ChangeVertexFormat(DeviceDX dev, VertexDeclaration decl)
         {
-            Mesh old = myMesh;
-            myMesh = myMesh.Clone(MeshFlags.Managed, decl.GetDeclaration(), dev.device);
-            old.Dispose();
+            ChangeVertexFormat(dev, decl.GetDeclaration());
         }
         /// <summary>
         /// Convert The vertex format in the bump mapping format

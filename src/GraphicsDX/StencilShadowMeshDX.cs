@@ -23,22 +23,22 @@ namespace IxneBex.GraphicsDX
             numVertices = 0;
 
             VertexS[] vertices = myMesh.LockVertexBuffer<VertexS>();
-            short[] adjacencies = myMesh.LockIndexBuffer<short>();
-            short[] edges;
+            ushort[] adjacencies = myMesh.LockIndexBuffer<ushort>();
+            ushort[] edges;
 
             int faceCount = myMesh.FaceCount;
             int numEdges = 0;
 
             // Two entries per edge and up to three edges per face.
-            edges = new short[faceCount * 6];
+            edges = new ushort[faceCount * 6];
             for (int i = 0; i < faceCount; i++)
             {
-                short v0 = adjacencies[3 * i];
-                short v1 = adjacencies[3 * i + 1];
-                short v2 = adjacencies[3 * i + 2];
-                Vector3 vec0 = vertices[(ushort)v0].position;
-                Vector3 vec1 = vertices[(ushort)v1].position;
-                Vector3 vec2 = vertices[(ushort)v2].position;
+                ushort v0 = adjacencies[3 * i];
+                ushort v1 = adjacencies[3 * i + 1];
+                ushort v2 = adjacencies[3 * i + 2];
+                Vector3 vec0 = vertices[v0].position;
+                Vector3 vec1 = vertices[v1].position;
+                Vector3 vec2 = vertices[v2].position;
                 Vector3 vec01 = vec2 - vec1;
                 Vector3 vec20 = vec1 - vec0;
                 Vector3 norm = Vector3.Cross(vec01, vec20);
@@ -56,8 +56,8 @@ namespace IxneBex.GraphicsDX
             for (int i = 0; i < numEdges; i++)
             {
                 Vector3 temp1, temp2;
-                temp1 = vertices[(ushort)edges[2 * i]].position;
-                temp2 = vertices[(ushort)edges[2 * i + 1]].position;
+                temp1 = vertices[edges[2 * i]].position;
+                temp2 = vertices[edges[2 * i + 1]].position;
                 // The edge is pushed away from the light by ten light lengths; the volume reaches
                 // only as far as the length of light allows.
                 Vector3 temp3 = temp1 - Vector3.Multiply(light, 10);
@@ -77,7 +77,7 @@ namespace IxneBex.GraphicsDX
         /// Stores an edge, or removes it if it is already present in either direction, by moving
         /// the last edge into its slot.
         /// </summary>
-        private void AddEdge(ref short[] edges, ref int numEdges, short v0, short v1)
+        private void AddEdge(ref ushort[] edges, ref int numEdges, ushort v0, ushort v1)
         {
             for (int i = 0; i < numEdges; i++)
             {

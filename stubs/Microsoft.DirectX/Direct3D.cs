@@ -362,7 +362,7 @@ namespace Microsoft.DirectX.Direct3D
 
         private static bool IsDisplayFormat(Format format)
         {
-            return format == Format.X8R8G8B8 || format == Format.R5G6B5;
+            return Array.Exists(modes, mode => mode.Format == format);
         }
 
         public static bool CheckDeviceMultiSampleType(int adapter, DeviceType deviceType, Format surfaceFormat, bool windowed, MultiSampleType multiSampleType)
