@@ -23,7 +23,7 @@ namespace IxneBex.GraphicsDX
             numVertices = 0;
 
             VertexS[] vertices = myMesh.LockVertexBuffer<VertexS>();
-            ushort[] adjacencies = myMesh.LockIndexBuffer<ushort>();
+            ushort[] indices = myMesh.LockIndexBuffer<ushort>();
             ushort[] edges;
 
             int faceCount = myMesh.FaceCount;
@@ -33,15 +33,15 @@ namespace IxneBex.GraphicsDX
             edges = new ushort[faceCount * 6];
             for (int i = 0; i < faceCount; i++)
             {
-                ushort v0 = adjacencies[3 * i];
-                ushort v1 = adjacencies[3 * i + 1];
-                ushort v2 = adjacencies[3 * i + 2];
+                ushort v0 = indices[3 * i];
+                ushort v1 = indices[3 * i + 1];
+                ushort v2 = indices[3 * i + 2];
                 Vector3 vec0 = vertices[v0].position;
                 Vector3 vec1 = vertices[v1].position;
                 Vector3 vec2 = vertices[v2].position;
-                Vector3 vec01 = vec2 - vec1;
-                Vector3 vec20 = vec1 - vec0;
-                Vector3 norm = Vector3.Cross(vec01, vec20);
+                Vector3 edge12 = vec2 - vec1;
+                Vector3 edge01 = vec1 - vec0;
+                Vector3 norm = Vector3.Cross(edge12, edge01);
                 // Faces whose normal points along the light vector add edges. An edge shared by
                 // two such faces cancels out, so only silhouette edges remain.
                 if (Vector3.Dot(norm, light) >= 0.0f)
@@ -55,20 +55,19 @@ namespace IxneBex.GraphicsDX
                 m_pVertices = new Vector3[6 * numEdges];
             for (int i = 0; i < numEdges; i++)
             {
-                Vector3 temp1, temp2;
-                temp1 = vertices[edges[2 * i]].position;
-                temp2 = vertices[edges[2 * i + 1]].position;
+                Vector3 start = vertices[edges[2 * i]].position;
+                Vector3 end = vertices[edges[2 * i + 1]].position;
                 // The edge is pushed away from the light by ten light lengths; the volume reaches
                 // only as far as the length of light allows.
-                Vector3 temp3 = temp1 - Vector3.Multiply(light, 10);
-                Vector3 temp4 = temp2 - Vector3.Multiply(light, 10);
+                Vector3 farStart = start - Vector3.Multiply(light, 10);
+                Vector3 farEnd = end - Vector3.Multiply(light, 10);
                 // Two triangles per edge form the side quad of the volume.
-                m_pVertices[numVertices] = temp1; numVertices++;
-                m_pVertices[numVertices] = temp2; numVertices++;
-                m_pVertices[numVertices] = temp3; numVertices++;
-                m_pVertices[numVertices] = temp2; numVertices++;
-                m_pVertices[numVertices] = temp4; numVertices++;
-                m_pVertices[numVertices] = temp3; numVertices++;
+                m_pVertices[numVertices] = start; numVertices++;
+                m_pVertices[numVertices] = end; numVertices++;
+                m_pVertices[numVertices] = farStart; numVertices++;
+                m_pVertices[numVertices] = end; numVertices++;
+                m_pVertices[numVertices] = farEnd; numVertices++;
+                m_pVertices[numVertices] = farStart; numVertices++;
             }
             myMesh.UnlockVertexBuffer();
             myMesh.UnlockIndexBuffer();
