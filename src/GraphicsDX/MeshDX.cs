@@ -159,7 +159,7 @@ namespace IxneBex.GraphicsDX
             K[] buffer = LockIndexBuffer<K>();
             buffer.CopyTo(returnValue, 0);
             UnlockIndexBuffer();
-            return returnValue; ;
+            return returnValue;
         }
         /// <summary>
         /// Generate the adiacency mesh
@@ -332,7 +332,7 @@ namespace IxneBex.GraphicsDX
         {
             // The Mesh constructor takes faces first and vertices second, the reverse of this
             // constructor's parameter order.
-            myMesh = new Mesh(faceCount, (int)vertexCount, MeshFlags.Managed, elements, dev.device);
+            myMesh = new Mesh(faceCount, vertexCount, MeshFlags.Managed, elements, dev.device);
             materialList = new MaterialT[1];
             materialList[0] = new MaterialT();
         }
@@ -492,7 +492,7 @@ namespace IxneBex.GraphicsDX
 
             // Two triangles per cell over (size+1)^2 vertices. Use32Bit is needed because the
             // vertex count soon passes the 16-bit index range; size=256 gives 66049 vertices.
-            MyMesh = new Microsoft.DirectX.Direct3D.Mesh(size * size * 2, (size + 1) * (size + 1), MeshFlags.Use32Bit | MeshFlags.Managed, VertexT3.GetVertexElements, dev.device);
+            MyMesh = new Mesh(size * size * 2, (size + 1) * (size + 1), MeshFlags.Use32Bit | MeshFlags.Managed, VertexT3.GetVertexElements, dev.device);
             VertexT3[] vertices = LockVertexBuffer<VertexT3>();
 
             for (int i = 0; i < size + 1; i++)
@@ -667,7 +667,7 @@ namespace IxneBex.GraphicsDX
             ExtendedMaterial[] mate;
             original = Mesh.FromFile(filesrc, MeshFlags.Managed, dev.device, out mate);
             adia = new int[original.NumberFaces * 3];
-            original.GenerateAdjacency(1E-03f, adia);
+            original.GenerateAdjacency(0.001f, adia);
             // Simplification is limited to no fewer than 10 faces.
             myMesh = new ProgressiveMesh(original, adia, 10, MeshFlags.SimplifyFace);
             // Starts at full detail.
