@@ -11,8 +11,8 @@ namespace IxneBex.GraphicsDX
     /// Mesh, ProgressiveMesh, PatchMesh, ... And every type of material
     /// Declared in the namespace IxneBex.GraphicsDX.MaterialType
     /// </summary>
-    /// <typeparam name="MeshType"></typeparam>
-    /// <typeparam name="MaterialType"></typeparam>
+    /// <typeparam name="MeshT"></typeparam>
+    /// <typeparam name="MaterialT"></typeparam>
     public abstract class MeshBase<MeshT, MaterialT>
         where MeshT : BaseMesh
         where MaterialT : MaterialType.MaterialContainer, new()
@@ -275,7 +275,7 @@ namespace IxneBex.GraphicsDX
         /// <summary>
         /// Create e reload the mesh from a standard directX x file
         /// </summary>
-        /// <param name="devDx"></param>
+        /// <param name="dev"></param>
         /// <param name="filesrc"></param>
         public MeshDX(DeviceDX dev, string filesrc, string textureSrc)
         {
@@ -309,8 +309,8 @@ namespace IxneBex.GraphicsDX
         /// <summary>
         /// Copy a directX Mesh with a different vertex format
         /// </summary>
-        /// <param name="baseMesh"></param>
-        /// <param name="format"></param>
+        /// <param name="mesh"></param>
+        /// <param name="declaration"></param>
         public MeshDX(DeviceDX dev, Mesh mesh, VertexDeclaration declaration)
             : base()
         {
@@ -417,7 +417,6 @@ namespace IxneBex.GraphicsDX
         /// </summary>
         /// <param name="dev"></param>
         /// <param name="size"></param>
-        /// <param name="format"></param>
         /// <param name="material"></param>
         public void ConvertToSkyBoxT3(DeviceDX dev, float size, MaterialT material)
         {
@@ -472,7 +471,6 @@ namespace IxneBex.GraphicsDX
         /// <param name="dev"></param>
         /// <param name="filesrc"></param>
         /// <param name="size"></param>
-        /// <param name="format"></param>
         /// <param name="widthScale"></param>
         /// <param name="depthScale"></param>
         /// <param name="heightScale"></param>
@@ -734,7 +732,6 @@ namespace IxneBex.GraphicsDX
         /// </summary>
         /// <param name="dev"></param>
         /// <param name="filesrc"></param>
-        /// <param name="eff"></param>
         public MeshFX(DeviceDX dev, string filesrc,string textureSrc) : base(dev,filesrc,textureSrc) {}
         /// <summary>
         /// Create a blanc meshFX

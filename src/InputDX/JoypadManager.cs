@@ -77,7 +77,7 @@ namespace IxneBex.InputDX
         /// <summary>
         /// Returns the current joypad state.
         /// </summary>
-        /// <returns>The <see cref="Microsoft.DirectX.DirectInput.JoyStickState"/>.</returns>
+        /// <returns>The <see cref="Microsoft.DirectX.DirectInput.JoystickState"/>.</returns>
         public JoystickState GetState()
         {
             // Axis values here are in the range set in CreateDevice. A device that needs polling
