@@ -19,11 +19,9 @@ namespace IxneBex.GraphicsDX
             dev.device.RenderState.Lighting = true;
             dev.device.RenderState.SpecularEnable = specularEnable;
             dev.device.Lights[0].Type = LightType.Directional;
-            // Vector3 is a struct, so normalizing this copy leaves the caller's vector unchanged.
-            Vector3 direction = light;
             // Direction is normalized here, so the caller may pass any non-zero length.
-            direction.Normalize();
-            dev.device.Lights[0].Direction = direction;
+            light.Normalize();
+            dev.device.Lights[0].Direction = light;
             // Diffuse and specular share one color; specular is visible only when specularEnable
             // is true.
             dev.device.Lights[0].Diffuse = color;

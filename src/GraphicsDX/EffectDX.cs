@@ -119,9 +119,7 @@ namespace IxneBex.GraphicsDX
         ///</summary>
         public void SetTechnique(string name)
         {
-            // Stores the handle here, then the call below stores it again and makes it active.
-            technique = myEffect.GetTechnique(name);
-            SetTechnique(technique);
+            SetTechnique(myEffect.GetTechnique(name));
         }
 
         ///<summary>

@@ -61,7 +61,7 @@ namespace IxneBex.GraphicsDX
 
             // Seeds actualTick so the first interval is measured from construction.
             QueryPerformanceCounter(out actualTick);
-            freqF = (float)freq;
+            freqF = freq;
         }
 
         /// <summary>
@@ -83,7 +83,7 @@ namespace IxneBex.GraphicsDX
         {
             // Also overwrites actualTick, so the next GetTimeIntervall measures from this call.
             QueryPerformanceCounter(out actualTick);
-            return ((float)actualTick / freqF);
+            return (actualTick / freqF);
         }
     }
 }
