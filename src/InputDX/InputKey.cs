@@ -15,9 +15,9 @@ namespace IxneBex.InputDX
         /// Any mode other than Greater compares as less-than. Equal values never match, e.g. 10
         /// against 10 is false both ways.
         /// </summary>
-        protected bool Compare(int a, int b, Comparer GT)
+        protected bool Compare(int a, int b, Comparer compareMode)
         {
-            if(GT==Comparer.Greater)
+            if(compareMode==Comparer.Greater)
                 return a > b;
             else
                 return a < b;

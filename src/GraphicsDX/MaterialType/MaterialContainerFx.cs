@@ -216,12 +216,12 @@ namespace IxneBex.GraphicsDX.MaterialType
     }
     public class BumpTexturedMaterialFx : TexturedMaterialFX
     {
-        private Texture texN2 = null;
+        private Texture normalMap = null;
         private EffectHandle h_texN;
         public Texture NormalMap
         {
-            get { return texN2; }
-            set { texN2 = value; }
+            get { return normalMap; }
+            set { normalMap = value; }
         }
         public EffectHandle H_texN
         {
@@ -237,13 +237,13 @@ namespace IxneBex.GraphicsDX.MaterialType
         public override void init(DeviceDX dev, ExtendedMaterial mate, string texturePath)
         {
             base.init(dev, mate, texturePath);
-            texN2 = null;
+            normalMap = null;
             if (mate.TextureFilename == null)
                 return;
             if (texturePath == "")
-                texN2 = TextureUtility.CreateTexture2D(dev, mate.TextureFilename.Substring(0, mate.TextureFilename.Length - 4) + "N.dds");
+                normalMap = TextureUtility.CreateTexture2D(dev, mate.TextureFilename.Substring(0, mate.TextureFilename.Length - 4) + "N.dds");
             else
-                texN2 = TextureUtility.CreateTexture2D(dev, texturePath + "\\" + mate.TextureFilename.Substring(0, mate.TextureFilename.Length - 4) + "N.dds");
+                normalMap = TextureUtility.CreateTexture2D(dev, texturePath + "\\" + mate.TextureFilename.Substring(0, mate.TextureFilename.Length - 4) + "N.dds");
         }
         public override void AddEffect(EffectDX effect)
         {
@@ -253,7 +253,7 @@ namespace IxneBex.GraphicsDX.MaterialType
         public override void apply(DeviceDX dev)
         {
             if (h_texN != null)
-                MyEffect.SetValue(h_texN, texN2);
+                MyEffect.SetValue(h_texN, normalMap);
           
             base.apply(dev);
         }
@@ -261,8 +261,8 @@ namespace IxneBex.GraphicsDX.MaterialType
         {
             // base.dispose releases the base texture; the normal map is released after it.
             base.dispose();
-            if (texN2 != null)
-                texN2.Dispose();
+            if (normalMap != null)
+                normalMap.Dispose();
         }
     }
 
