@@ -31,17 +31,17 @@ namespace IxneBex.GraphicsDX
         ///<summary>
         ///Return the caps of an adapter number
         ///</summary>
-        public static Caps GetCaps(int adapters)
+        public static Caps GetCaps(int adapter)
         {
-            return Manager.GetDeviceCaps(adapters, DeviceType.Hardware);
+            return Manager.GetDeviceCaps(adapter, DeviceType.Hardware);
         }
 
         ///<summary>
         ///Return the caps of an adapter number and device type
         ///</summary>
-        public static Caps GetCaps(int adapters, DeviceType type)
+        public static Caps GetCaps(int adapter, DeviceType type)
         {
-            return Manager.GetDeviceCaps(adapters, type);
+            return Manager.GetDeviceCaps(adapter, type);
         }
 
         ///<summary>
